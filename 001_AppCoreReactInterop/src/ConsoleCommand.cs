@@ -1,0 +1,10 @@
+using App.Core.ReactInterop.Contracts;
+
+namespace App.Core.ReactInterop;
+
+public class ConsoleCommand : ICommand
+{
+    public required string Message { get; set; }
+
+    public string Evaluate() => $"console.error('{Message.Replace("'", "\\'")}');";
+}

@@ -1,0 +1,6 @@
+namespace App.Core.ReactInterop.Contracts;
+
+public interface ICommand
+{
+    string Evaluate();
+}

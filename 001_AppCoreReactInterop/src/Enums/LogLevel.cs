@@ -1,0 +1,8 @@
+namespace App.Core.ReactInterop.Enums;
+
+public enum LogLevel
+{
+    Information,
+    Debug,
+    Error
+}

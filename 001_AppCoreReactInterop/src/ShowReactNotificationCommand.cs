@@ -1,0 +1,11 @@
+using App.Core.ReactInterop.Contracts;
+
+namespace App.Core.ReactInterop;
+
+public class ShowReactNotificationCommand : ICommand
+{
+    public required string Message;
+    public required bool IsSuccess;
+
+    public string Evaluate() => $"window.showReactNotification('{Message.Replace("'", "\\'")}',{IsSuccess.ToString().ToLower()});";
+}

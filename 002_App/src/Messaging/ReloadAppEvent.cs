@@ -1,0 +1,9 @@
+using CommunityToolkit.Mvvm.Messaging.Messages;
+
+namespace App.Messaging
+{
+    public class ReloadAppEvent: ValueChangedMessage<bool>
+    {
+        public ReloadAppEvent() : base(true) { }
+    }
+}
