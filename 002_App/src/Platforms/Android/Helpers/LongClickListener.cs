@@ -1,5 +1,7 @@
 using Android.Views;
 using Android.Webkit;
+using View = Android.Views.View;
+using WebView = Android.Webkit.WebView;
 
 namespace App.Platforms.Android.Helpers;
 

@@ -3,6 +3,7 @@ using App.Partials;
 using Android.Content;
 using Android.Webkit;
 using Uri = Android.Net.Uri;
+using WebView = Android.Webkit.WebView;
 
 namespace App.Platforms.Android.WebViews;
 
