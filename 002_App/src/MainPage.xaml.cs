@@ -115,7 +115,7 @@ public partial class MainPage : ContentPage
                 NameValueCollection query = HttpUtility.ParseQueryString(uri.Query);
                 query["mobileApp"] = DeviceInfo.Current.Platform.ToString();
                 query["SDK"] = PlatformSpecifications.GetSdkVersion();
-                query["VersionCode"] = AppInfo.Current.Version.ToString();
+                query["VersionCode"] = AppInfo.Current.BuildString;
                 query["VersionName"] = AppInfo.Current.VersionString;
                 uri.Query = query.ToString();
                 webview.SetSource(uri.ToString());
