@@ -17,6 +17,7 @@ public static class AndroidDevice
     /// <summary>Android API level (setting ANDROID_SDK_INT, default 34).</summary>
     public static int SdkInt { get; set; }
 
+    /// <summary>The device's network (setting ANDROID_NETWORK=off starts it offline).</summary>
     public static bool Online { get; set; } = true;
 
     public static bool Quit { get; private set; }
@@ -41,7 +42,7 @@ public static class AndroidDevice
             ?? Path.Combine(Environment.CurrentDirectory, "device-data");
         Directory.CreateDirectory(DataFolder);
         SdkInt = int.Parse(Environment.GetEnvironmentVariable("ANDROID_SDK_INT") ?? "34");
-        Online = true;
+        Online = Environment.GetEnvironmentVariable("ANDROID_NETWORK") != "off";
         Quit = false;
         Foreground = ResultActivity = null;
         question = null;

@@ -41,6 +41,9 @@ public static class Host
     {
         AndroidDevice.Boot(dataFolder);
         screen = null;
+        Plugin.Firebase.Core.Platforms.Android.CrossFirebase.Initialized = false;
+        Plugin.InAppBilling.InAppBillingImplementation.OnAndroidPurchasesUpdated = null;
+        Plugin.InAppBilling.CrossInAppBilling.Dispose();
         AndroidDevice.Run(() =>
         {
             new MainApplication(0, Android.Runtime.JniHandleOwnership.DoNotTransfer).OnCreate();

@@ -63,17 +63,11 @@ public static class CrossInAppBilling
 
 public class InAppBillingImplementation
 {
-    private bool connected;
-
     public static Action<BillingResult, IList<InAppBillingPurchase>>? OnAndroidPurchasesUpdated { get; set; }
 
-    public Task<bool> ConnectAsync(bool enablePendingPurchases = true) => AndroidDevice.Later(() => connected = AndroidDevice.Online);
+    public Task<bool> ConnectAsync(bool enablePendingPurchases = true) => AndroidDevice.Later(() => AndroidDevice.Online);
 
-    public Task DisconnectAsync()
-    {
-        connected = false;
-        return Task.CompletedTask;
-    }
+    public Task DisconnectAsync() => Task.CompletedTask;
 
     public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
         => Store(() => PlayStore.Purchases.Where(p => p.Type == itemType));
@@ -117,5 +111,5 @@ public class InAppBillingImplementation
     });
 
     private Task<T> Store<T>(Func<T> work)
-        => AndroidDevice.Later(() => connected ? work() : throw new InvalidOperationException("Billing client is not connected"));
+        => AndroidDevice.Later(() => AndroidDevice.Online ? work() : throw new IOException("The Play store cannot be reached"));
 }
