@@ -48,7 +48,6 @@ public static class AndroidDevice
         question = null;
         Channels.Clear();
         lock (Shown) Shown.Clear();
-        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Reset();
         if (mainThread == null)
         {
             mainThread = new Thread(Loop) { IsBackground = true, Name = "main" };

@@ -37,10 +37,12 @@ public static class Host
     private static MainActivity activity = null!;
     private static string? screen;
 
+    /// <summary>Starts the app in a new process (the plug-ins' static state starts empty, as in one).</summary>
     public static void Start(string? dataFolder = null)
     {
         AndroidDevice.Boot(dataFolder);
         screen = null;
+        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Reset();
         Plugin.Firebase.Core.Platforms.Android.CrossFirebase.Initialized = false;
         Plugin.InAppBilling.InAppBillingImplementation.OnAndroidPurchasesUpdated = null;
         Plugin.InAppBilling.CrossInAppBilling.Dispose();

@@ -6,11 +6,13 @@ using Plugin.InAppBilling;
 namespace App.Tests;
 
 /// <summary>Each test starts the app as the start does, on a device with a fresh data folder.</summary>
-public abstract class DeviceTest
+public abstract class DeviceTest : IDisposable
 {
     protected readonly string DataFolder = Directory.CreateTempSubdirectory("device-").FullName;
 
     protected DeviceTest() => Host.Start(DataFolder);
+
+    public void Dispose() => Directory.Delete(DataFolder, true);
 
     protected static List<string> Shown => AndroidDevice.Shown;
 
