@@ -84,9 +84,7 @@ namespace Android.Content
         public string? Action { get; }
         public Net.Uri? Data { get; set; }
         public Type? Component { get; }
-        public ActivityFlags Flags { get; private set; }
-
-        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) => this;
         public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetType(string mimeType) { type = mimeType; return this; }
 
@@ -194,18 +192,15 @@ namespace Android.Views
 
     public class ViewGroup
     {
-        public class LayoutParams(int width, int height)
+        public class LayoutParams
         {
-            public int Width { get; } = width;
-            public int Height { get; } = height;
+            public LayoutParams(int width, int height) { }
         }
     }
 
     public class Window
     {
-        public WindowManagerFlags Flags { get; private set; }
-
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        public void AddFlags(WindowManagerFlags flags) { }
 
         public void SetStatusBarColor(Graphics.Color color) => AndroidDevice.Show($"status bar colour {color}");
 
@@ -322,11 +317,12 @@ namespace Android.App
         public PendingIntent? ContentIntent { get; init; }
     }
 
-    public class NotificationChannel(string id, string name, NotificationImportance importance)
+    public class NotificationChannel
     {
-        public string Id { get; } = id;
-        public string Name { get; } = name;
-        public NotificationImportance Importance { get; } = importance;
+        public NotificationChannel(string id, string name, NotificationImportance importance) => (Id, Name) = (id, name);
+
+        public string Id { get; }
+        public string Name { get; }
     }
 
     public class NotificationManager : Java.Lang.Object

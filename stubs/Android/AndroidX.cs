@@ -14,9 +14,7 @@ namespace AndroidX.Core.App
 
         public class BigTextStyle : Style
         {
-            public string? Text { get; private set; }
-
-            public BigTextStyle BigText(string? text) { Text = text; return this; }
+            public BigTextStyle BigText(string? text) => this;
         }
 
         public class Builder(Context context, string channelId)
