@@ -9,6 +9,7 @@ public class WebViewTests : DeviceTest
         Assert.Contains("activity started: android.intent.action.VIEW https://mobile.fensarex.com/x?openexternal=true",
             Send("follow https://mobile.fensarex.com/x?openexternal=true"));
         Assert.Contains("web view loads https://mobile.fensarex.com/page2", Send("follow https://mobile.fensarex.com/page2"));
+        Assert.Contains("activity started: android.intent.action.VIEW https://evilfensarex.com/", Send("follow https://evilfensarex.com/"));
         Assert.Equal(["activity started: android.intent.action.VIEW mailto:info@fensarex.com", "  -> opened outside the app (mail app)"],
             Send("follow mailto:info@fensarex.com"));
     }

@@ -157,7 +157,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
       base.OnReceivedError(view, request, error);
 
       var requestHost = request?.Url?.Host;
-      if (!string.IsNullOrEmpty(requestHost) && requestHost.EndsWith("fensarex.com")
+      if (!string.IsNullOrEmpty(requestHost) && (requestHost == "fensarex.com" || requestHost.EndsWith(".fensarex.com"))
                                             && new[] { ClientError.Timeout, ClientError.HostLookup }.Contains(
                                                  error.ErrorCode))
       {
@@ -208,7 +208,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
       Uri.TryCreate(url, default(UriCreationOptions), out var uri);
 
       if (url.Contains(Constants.OpenExternal, StringComparison.OrdinalIgnoreCase)
-          || !string.IsNullOrEmpty(uri?.Host) && uri.Host.EndsWith("fensarex.com") == false)
+          || !string.IsNullOrEmpty(uri?.Host) && uri.Host != "fensarex.com" && uri.Host.EndsWith(".fensarex.com") == false)
       {
         try
         {
