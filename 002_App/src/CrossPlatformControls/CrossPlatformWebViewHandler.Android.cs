@@ -30,13 +30,13 @@ public class CrossPlatformWebViewHandler : WebViewHandler
   {
     Mapper.AppendToMapping(
             "WebViewClient",
-            (handler, _) => handler.PlatformView.SetWebViewClient(
-                             new FensarexWebViewClient(VirtualView as CrossPlatformWebView, Context)));
+            (handler, view) => handler.PlatformView.SetWebViewClient(
+                             new FensarexWebViewClient(view as CrossPlatformWebView, handler.PlatformView.Context)));
     Mapper.AppendToMapping(
             "WebChromeClient",
-            (handler, _) => handler.PlatformView.SetWebChromeClient(new FensarexWebChromeClient(
-                                                                         VirtualView as CrossPlatformWebView,
-                                                                         Context as MainActivity)));
+            (handler, view) => handler.PlatformView.SetWebChromeClient(new FensarexWebChromeClient(
+                                                                         view as CrossPlatformWebView,
+                                                                         handler.PlatformView.Context as MainActivity)));
   }
 
   protected override global::Android.Webkit.WebView CreatePlatformView()
@@ -101,6 +101,12 @@ public class CrossPlatformWebViewHandler : WebViewHandler
 
   protected override void DisconnectHandler(global::Android.Webkit.WebView platformView)
   {
+    if (VirtualView is CrossPlatformWebView webView)
+    {
+      webView.SourceChanged -= CrossPlatformWebViewHandler_SourceChanged;
+      webView.InvokeCanGoBackRequest -= CrossPlatformWebView_InvokeCanGoBackRequest;
+    }
+
     base.DisconnectHandler(platformView);
     platformView.Dispose();
   }
@@ -232,8 +238,16 @@ public class CrossPlatformWebViewHandler : WebViewHandler
 
       if (url.StartsWith(UriSchemes.MailTo, StringComparison.OrdinalIgnoreCase))
       {
-        var mailIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
-        _context.StartActivity(mailIntent);
+        try
+        {
+          var mailIntent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
+          _context.StartActivity(mailIntent);
+        }
+        catch (Exception e)
+        {
+          Partials.Logger.LogError($"Failed to create intent for {url}", e);
+        }
+
         return true;
       }
 
