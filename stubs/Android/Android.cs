@@ -323,6 +323,7 @@ namespace Android.App
 
         public string Id { get; }
         public string Name { get; }
+        public string? Description { get; set; }
     }
 
     public class NotificationManager : Java.Lang.Object
@@ -332,7 +333,7 @@ namespace Android.App
         public void CreateNotificationChannel(NotificationChannel channel)
         {
             AndroidDevice.Channels[channel.Id] = channel;
-            AndroidDevice.Show($"notification channel '{channel.Id}': {channel.Name}");
+            AndroidDevice.Show($"notification channel '{channel.Id}': {channel.Name}{(channel.Description is null ? "" : $" ({channel.Description})")}");
         }
 
         public void Notify(int id, Notification notification)

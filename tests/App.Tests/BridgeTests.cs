@@ -1,3 +1,6 @@
+using App.Platforms.Android;
+using Microsoft.Maui.Graphics;
+
 namespace App.Tests;
 
 public class BridgeTests : DeviceTest
@@ -7,6 +10,13 @@ public class BridgeTests : DeviceTest
     {
         Assert.Equal(["status bar colour #FFFFFF", "status bar style DarkContent"], Send("""{"type":"setColor","color":"#FFFFFF"}"""));
         Assert.Equal(["status bar colour #0B2545", "status bar style LightContent"], Send("""{"type":"setColor","color":""}"""));
+    }
+
+    [Fact]
+    public void IsColorCloseToBlack_DarkColoursYes_LightColoursNo()
+    {
+        Assert.True(MainActivity.IsColorCloseToBlack(Color.FromArgb("#0B2545")));
+        Assert.False(MainActivity.IsColorCloseToBlack(Colors.White));
     }
 
     [Fact]

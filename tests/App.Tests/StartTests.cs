@@ -11,7 +11,7 @@ public class StartTests : DeviceTest
     [Fact]
     public void Start_RegistersTheDeviceAndLoadsTheStartUrl()
     {
-        Assert.Contains("notification channel 'FensarexChannelId': Notificatie Kanaal", Shown);
+        Assert.Contains("notification channel 'FensarexChannelId': Fensarex (Notificatie Kanaal)", Shown);
         Assert.Contains("permission request android.permission.POST_NOTIFICATIONS: allowed", Shown);
         Assert.Contains(Shown, l => l.StartsWith("hub fensarex-mobile: installation created (FcmV1")
                                     && l.EndsWith("Pixel_8_stand-in, Phone, Google, 14"));

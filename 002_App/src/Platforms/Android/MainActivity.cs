@@ -95,8 +95,8 @@ public class MainActivity : MauiAppCompatActivity
     
     public static bool IsColorCloseToBlack(Color color)
     {
-        var luminance = (float)(0.2989 * (color.Red / 255f) + 0.5866 * (color.Green / 255f) + 0.1145 * (color.Blue / 255f));
-        return luminance > 0.5;
+        var luminance = (float)(0.2989 * color.Red + 0.5866 * color.Green + 0.1145 * color.Blue);
+        return luminance < 0.5;
     }
 
     private void CreateNotificationChannel()
@@ -105,8 +105,8 @@ public class MainActivity : MauiAppCompatActivity
         {
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             var channel1 = new NotificationChannel(Resources.GetString(AppResources.ChannelId),
-                Resources.GetString(AppResources.NotificationChannelDescription),
-                NotificationImportance.Default);
+                Resources.GetString(AppResources.AppName),
+                NotificationImportance.Default) { Description = Resources.GetString(AppResources.NotificationChannelDescription) };
             var channel2 = new NotificationChannel(Resources.GetString(AppResources.SecondaryChannelId),
                 Resources.GetString(AppResources.SecondaryChannelName),
                 NotificationImportance.Default);
