@@ -50,33 +50,44 @@ public partial class MainPage : ContentPage
             retryButton.IsVisible = false;
         }
 
-        var forceNewDeviceRegistration = false;
-
-        // Get the device token by the device registration.
-        var deviceToken = await _deviceRegistration.GetDeviceToken();
-
-        // Compare the saved device token with the new token.
-        var oldDeviceToken = Preferences.Default.Get(DataKeys.DeviceToken, string.Empty);
-        if (string.IsNullOrWhiteSpace(oldDeviceToken) || deviceToken != oldDeviceToken)
+        try
         {
-            // Save device token
-            Preferences.Default.Set(DataKeys.DeviceToken, deviceToken);
-            forceNewDeviceRegistration = true;
+            var forceNewDeviceRegistration = false;
+
+            // Get the device token by the device registration.
+            var deviceToken = await _deviceRegistration.GetDeviceToken();
+
+            // Compare the saved device token with the new token.
+            var oldDeviceToken = Preferences.Default.Get(DataKeys.DeviceToken, string.Empty);
+            if (string.IsNullOrWhiteSpace(oldDeviceToken) || deviceToken != oldDeviceToken)
+            {
+                // Save device token
+                Preferences.Default.Set(DataKeys.DeviceToken, deviceToken);
+                forceNewDeviceRegistration = true;
+            }
+
+            var url = Urls.GetBaseUrl(
+                Hasher.Hash(deviceToken),
+                _environmentConfig.Environment,
+                DeviceInfo.Current.Platform.ToString(),
+                AppInfo.Current.BuildString,
+                AppInfo.Current.Version.ToString(),
+                PlatformSpecifications.GetSdkVersion(),
+                _deviceRegistration.Platform.ToString(),
+                forceNewDeviceRegistration);
+
+            webview.SetSource(url);
+            webview.OnWebViewLoaded -= Webview_OnWebViewLoaded;
+            webview.OnWebViewLoaded += Webview_OnWebViewLoaded;
+            webview.OnWebViewLoadFailed -= Webview_OnWebViewLoadFailed;
+            webview.OnWebViewLoadFailed += Webview_OnWebViewLoadFailed;
         }
-
-        var url = Urls.GetBaseUrl(
-            Hasher.Hash(deviceToken),
-            _environmentConfig.Environment,
-            DeviceInfo.Current.Platform.ToString(),
-            AppInfo.Current.BuildString,
-            AppInfo.Current.Version.ToString(),
-            PlatformSpecifications.GetSdkVersion(),
-            _deviceRegistration.Platform.ToString(),
-            forceNewDeviceRegistration);
-
-        webview.SetSource(url);
-        webview.OnWebViewLoaded += Webview_OnWebViewLoaded;
-        webview.OnWebViewLoadFailed += Webview_OnWebViewLoadFailed;
+        catch (Exception ex)
+        {
+            Logger.LogError("Loading the web view failed", ex);
+            Webview_OnWebViewLoadFailed(this, EventArgs.Empty);
+            return;
+        }
 
         PlatformActions.DisplayRatingPopup(this, PlatformSpecifications.GetStoreUrl());
     }
