@@ -72,6 +72,7 @@ namespace App.Partials
                 // Somehow the RegisterWithAzure hangs (silent crash) in WebView.LoadAppFile if you don't wait for it to complete.
                 Task task = RegisterWithAzure(token.ToString());
                 var completedTask = await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(5)));
+                await completedTask;
                 return completedTask == task ? token.ToString() : "";
             }
             catch (Exception ex)
