@@ -6,5 +6,5 @@ public class ConsoleCommand : ICommand
 {
     public required string Message { get; set; }
 
-    public string Evaluate() => $"console.error('{Message.Replace("'", "\\'")}');";
+    public string Evaluate() => $"console.error('{Message.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n")}');";
 }

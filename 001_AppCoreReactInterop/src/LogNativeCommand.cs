@@ -14,9 +14,9 @@ public class LogNativeCommand : ICommand
         var exceptionValue = "undefined";
         if (Exception != null)
         {
-            exceptionValue = $"'{Exception.ToString().Replace("'", "\\'").Replace(Environment.NewLine, " ")}'";
+            exceptionValue = $"'{Exception.ToString().Replace("\\", "\\\\").Replace("'", "\\'").Replace(Environment.NewLine, " ")}'";
         }
 
-        return $"if (typeof window.onLogNative === \"function\") window.onLogNative('{LogLevel}', '{Message.Replace("'", "\\'").Replace(Environment.NewLine, " ")}', {exceptionValue});";
+        return $"if (typeof window.onLogNative === \"function\") window.onLogNative('{LogLevel}', '{Message.Replace("\\", "\\\\").Replace("'", "\\'").Replace(Environment.NewLine, " ")}', {exceptionValue});";
     }
 }
