@@ -77,10 +77,6 @@ public partial class MainPage : ContentPage
                 forceNewDeviceRegistration);
 
             webview.SetSource(url);
-            webview.OnWebViewLoaded -= Webview_OnWebViewLoaded;
-            webview.OnWebViewLoaded += Webview_OnWebViewLoaded;
-            webview.OnWebViewLoadFailed -= Webview_OnWebViewLoadFailed;
-            webview.OnWebViewLoadFailed += Webview_OnWebViewLoadFailed;
         }
         catch (Exception ex)
         {
@@ -95,6 +91,8 @@ public partial class MainPage : ContentPage
     private void SubscribeEvents()
     {
         retryButton.Clicked += RetryButton_Clicked;
+        webview.OnWebViewLoaded += Webview_OnWebViewLoaded;
+        webview.OnWebViewLoadFailed += Webview_OnWebViewLoadFailed;
 
         WeakReferenceMessenger.Default.Register<NewTokenEvent>(this, (r, sender) =>
         {
