@@ -60,7 +60,9 @@ public class CrossPlatformWebViewHandler : WebViewHandler
     webView.Settings.SetSupportMultipleWindows(true);
     webView.Settings.TextZoom = 100;
     webView.AddJavascriptInterface(new JavascriptCommunication(), "ReactXamarinCommunication");
-    webView.LayoutParameters = new global::Android.Views.ViewGroup.LayoutParams(-1, -1);
+    webView.LayoutParameters = new global::Android.Views.ViewGroup.LayoutParams(
+        global::Android.Views.ViewGroup.LayoutParams.MatchParent,
+        global::Android.Views.ViewGroup.LayoutParams.MatchParent);
 
     return webView;
   }
@@ -344,7 +346,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
         return true;
       }
 
-      httpHandler.Data.PutString("ExtraData", hitTestResult.Extra);
+      httpHandler.Data.PutString(global::App.Platforms.Android.Helpers.WebViewHandler.ExtraDataKey, hitTestResult.Extra);
 
       view.RequestFocusNodeHref(httpHandler);
 

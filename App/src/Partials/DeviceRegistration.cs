@@ -71,7 +71,7 @@ namespace App.Partials
 
                 // Somehow the RegisterWithAzure hangs (silent crash) in WebView.LoadAppFile if you don't wait for it to complete.
                 Task task = RegisterWithAzure(token.ToString());
-                var completedTask = await Task.WhenAny(task, Task.Delay(TimeSpan.FromSeconds(5)));
+                var completedTask = await Task.WhenAny(task, Task.Delay(TimeSpan.FromMilliseconds(Constants.PushNotificationRegisterTimeoutMs)));
                 await completedTask;
                 return completedTask == task ? token.ToString() : "";
             }

@@ -38,7 +38,7 @@ namespace App.Partials
 
         public static async Task DisplayRatingPopup(ContentPage page, string storeUrl)
         {
-            if (Settings.DontShowRateAppPopup || ++Settings.StartupCount % 10 != 0) return;
+            if (Settings.DontShowRateAppPopup || ++Settings.StartupCount % Constants.RatingPopupFrequency != 0) return;
 
             string[] options = [AppResources.Yes, AppResources.No, AppResources.Later];
             string result = await page.DisplayActionSheet(AppResources.RateAppTitle, null, null, options);
