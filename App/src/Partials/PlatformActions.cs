@@ -109,7 +109,7 @@ namespace App.Partials
             var intent = new Intent(context, typeof(MainActivity));
             intent.AddFlags(ActivityFlags.ClearTop);
             PendingIntent pendingIntent;
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.S)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
                 pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.Immutable | PendingIntentFlags.OneShot);
             else
                 pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot);

@@ -95,7 +95,7 @@ public class MainActivity : MauiAppCompatActivity
     
     public static bool IsColorCloseToBlack(Color color)
     {
-        var luminance = (float)(0.2989 * color.Red + 0.5866 * color.Green + 0.1145 * color.Blue);
+        var luminance = 0.2989 * color.Red + 0.5866 * color.Green + 0.1145 * color.Blue;
         return luminance < 0.5;
     }
 
