@@ -25,10 +25,10 @@ public partial class MainPage : ContentPage
     {
         InitializeComponent();
 
-        var configservice = new ConfigurationService();
-        _environmentConfig = configservice.Get();
+        var configurationService = new ConfigurationService();
+        _environmentConfig = configurationService.Get();
 
-        _deviceRegistration = new DeviceRegistration(configservice);
+        _deviceRegistration = new DeviceRegistration(configurationService);
 
         SubscribeEvents();
 
@@ -94,10 +94,10 @@ public partial class MainPage : ContentPage
         webview.OnWebViewLoaded += Webview_OnWebViewLoaded;
         webview.OnWebViewLoadFailed += Webview_OnWebViewLoadFailed;
 
-        WeakReferenceMessenger.Default.Register<NewTokenEvent>(this, (r, sender) =>
+        WeakReferenceMessenger.Default.Register<NewTokenEvent>(this, (r, msg) =>
         {
             // Register the new device token
-            _deviceRegistration.RegisterWithAzure(sender.Value);
+            _deviceRegistration.RegisterWithAzure(msg.Value);
         });
 
         WeakReferenceMessenger.Default.Register<ExecJavaScriptCommand>(this, (_, msg) =>

@@ -279,11 +279,11 @@ public class CrossPlatformWebViewHandler : WebViewHandler
           return;
         }
 
-        var activity = global::Android.App.Application.Context.Resources;
+        var resources = global::Android.App.Application.Context.Resources;
 
         new AlertDialog.Builder(_context, Resource.Style.AppTheme_AlertDialogWarning)
-                       .SetTitle(activity.GetString(Resource.String.Common_Dialog_Warning))
-                       .SetMessage(activity.GetString(Resource.String.WebView_Error_Ssl))
+                       .SetTitle(resources.GetString(Resource.String.Common_Dialog_Warning))
+                       .SetMessage(resources.GetString(Resource.String.WebView_Error_Ssl))
                        .SetPositiveButton(
                             AppResources.Yes,
                             (s, e) =>
@@ -334,7 +334,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
     {
       var hitTestResult = view.GetHitTestResult();
 
-      var httpHandler = handler.ObtainMessage();
+      var hrefMessage = handler.ObtainMessage();
 
       if (string.IsNullOrEmpty(hitTestResult.Extra) || hitTestResult.Type == HitTestResult.ImageType)
       {
@@ -346,9 +346,9 @@ public class CrossPlatformWebViewHandler : WebViewHandler
         return true;
       }
 
-      httpHandler.Data.PutString(global::App.Platforms.Android.Helpers.WebViewHandler.ExtraDataKey, hitTestResult.Extra);
+      hrefMessage.Data.PutString(global::App.Platforms.Android.Helpers.WebViewHandler.ExtraDataKey, hitTestResult.Extra);
 
-      view.RequestFocusNodeHref(httpHandler);
+      view.RequestFocusNodeHref(hrefMessage);
 
       return false;
     }
@@ -361,12 +361,12 @@ public class CrossPlatformWebViewHandler : WebViewHandler
       if (mainActivity != null)
       {
         uploadMessage = filePathCallback;
-        var i = fileChooserParams.CreateIntent();
-        i.AddCategory(Intent.CategoryOpenable);
-        i.SetType("*/*");
+        var intent = fileChooserParams.CreateIntent();
+        intent.AddCategory(Intent.CategoryOpenable);
+        intent.SetType("*/*");
         mainActivity.StartActivity(
             Intent.CreateChooser(
-                i,
+                intent,
                 global::Android.App.Application.Context.Resources.GetString(
                     Resource.String.WebView_Input_Select)),
             FILECHOOSER_RESULTCODE,

@@ -32,17 +32,17 @@ public class PaymentManager
     /// Sends a numeric purchase state to the web view. The int overload lets Buy forward a raw
     /// PurchaseError value through the same command as the InAppPurchaseState values.
     /// </summary>
-    public static void SetXamarinPurchaseState(int id)
+    public static void SetXamarinPurchaseState(int state)
     {
-        JavaScriptCommunication.ExecuteJavascript(new SetXamarinPurchaseStateCommand { State = id });
+        JavaScriptCommunication.ExecuteJavascript(new SetXamarinPurchaseStateCommand { State = state });
     }
 
     /// <summary>
     /// Casts the enum to its underlying int so both kinds of state travel through the same command.
     /// </summary>
-    public static void SetXamarinPurchaseState(InAppPurchaseState id)
+    public static void SetXamarinPurchaseState(InAppPurchaseState state)
     {
-        SetXamarinPurchaseState((int)id);
+        SetXamarinPurchaseState((int)state);
     }
 
     /// <summary>

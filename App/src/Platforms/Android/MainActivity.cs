@@ -136,10 +136,10 @@ public class MainActivity : MauiAppCompatActivity
     protected override void OnNewIntent(Intent intent)
     {
         base.OnNewIntent(intent);
-        string? s = intent.Data?.ToString();
-        if (!string.IsNullOrWhiteSpace(s))
+        string? url = intent.Data?.ToString();
+        if (!string.IsNullOrWhiteSpace(url))
         {
-            WeakReferenceMessenger.Default.Send(new DeepLinkEvent(s));
+            WeakReferenceMessenger.Default.Send(new DeepLinkEvent(url));
         }
     }
 }
