@@ -40,7 +40,7 @@ public class NotificationHubClient
         if (!AndroidDevice.Online) throw new HttpRequestException($"No connection to {endpoint}");
         var change = installations.ContainsKey(installation.InstallationId) ? "updated" : "created";
         installations[installation.InstallationId] = installation;
-        AndroidDevice.Show($"hub {hubPath}: installation {change} ({installation.Platform}, {installation.InstallationId[..8]}…) tags: {string.Join(", ", installation.Tags)}");
+        AndroidDevice.Show($"hub {hubPath}: installation {change} ({installation.Platform}, {installation.InstallationId[..Math.Min(8, installation.InstallationId.Length)]}…) tags: {string.Join(", ", installation.Tags)}");
         return true;
     });
 }
