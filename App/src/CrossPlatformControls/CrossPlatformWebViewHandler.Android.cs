@@ -165,7 +165,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
       base.OnReceivedError(view, request, error);
 
       var requestHost = request?.Url?.Host;
-      if (!string.IsNullOrEmpty(requestHost) && (requestHost == "fensarex.com" || requestHost.EndsWith(".fensarex.com"))
+      if (!string.IsNullOrEmpty(requestHost) && IsAppHost(requestHost)
                                             && new[] { ClientError.Timeout, ClientError.HostLookup }.Contains(
                                                  error.ErrorCode))
       {
@@ -174,6 +174,8 @@ public class CrossPlatformWebViewHandler : WebViewHandler
             $"{DeviceInfo.Current.Platform} Webview error {request?.Url}: {error}");
       }
     }
+
+    private static bool IsAppHost(string host) => host == "fensarex.com" || host.EndsWith(".fensarex.com");
 
     public override bool OnRenderProcessGone(global::Android.Webkit.WebView view, RenderProcessGoneDetail detail)
     {
@@ -216,7 +218,7 @@ public class CrossPlatformWebViewHandler : WebViewHandler
       Uri.TryCreate(url, default(UriCreationOptions), out var uri);
 
       if (url.Contains(Constants.OpenExternal, StringComparison.OrdinalIgnoreCase)
-          || !string.IsNullOrEmpty(uri?.Host) && uri.Host != "fensarex.com" && uri.Host.EndsWith(".fensarex.com") == false)
+          || !string.IsNullOrEmpty(uri?.Host) && IsAppHost(uri.Host) == false)
       {
         try
         {
